@@ -14,7 +14,7 @@ public class HexToBinTests
     [Fact]
     public void HexFileGivesLinearAddressAndDataUpToEndRecord()
     {
-        string path = WriteTemp(":020000040800F2\n:0410000001020304E2\n:0410100005060708C2\n:00000001FF\n:04102000AABBCCDDBE\n");
+        string path = WriteTemp(":020000040800F2\n:0410000001020304E2\n:0410040005060708CE\n:00000001FF\n:04102000AABBCCDDBE\n");
         uint destAddr = 0;
         byte[] binBuffer = null;
 
@@ -35,6 +35,23 @@ public class HexToBinTests
         Assert.Equal(HexToBin.ExecResult.ExecOk, new HexToBin().SREC_ConvertBin(WriteTemp(text), ref destAddr, ref binBuffer));
         Assert.Equal(expectedAddr, destAddr);
         Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, binBuffer);
+    }
+
+    [Theory]
+    [InlineData(":020000040800F2\n:02FFFE000102FE\n\n:020000040801F1\n:0100000003FC\n:0100020004F9\n:00000001FF\n", 0x0800FFFEu)]
+    [InlineData(":02FFFE000102FE\n:020000021000EC\n:0100000003FC\n\n:0100020004F9\n:00000001FF\n", 0x0000FFFEu)]
+    [InlineData("S20600FFFE0102F9\n\nS20501000003F6\nS20501000204F3\nS80400FFFEFE\n\n", 0x0000FFFEu)]
+    public void RecordsLandAtTheirAddressesWithGapsFilledAndBlankLinesSkipped(string text, uint expectedAddr)
+    {
+        uint destAddr = 0;
+        byte[] binBuffer = null;
+        HexToBin converter = new HexToBin();
+
+        Assert.Equal(HexToBin.ExecResult.ExecOk, text.StartsWith(":")
+            ? converter.HEX_ConvertBin(WriteTemp(text), ref destAddr, ref binBuffer)
+            : converter.SREC_ConvertBin(WriteTemp(text), ref destAddr, ref binBuffer));
+        Assert.Equal(expectedAddr, destAddr);
+        Assert.Equal(new byte[] { 1, 2, 3, 0xFF, 4 }, binBuffer);
     }
 
     [Fact]

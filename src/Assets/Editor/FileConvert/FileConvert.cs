@@ -45,7 +45,7 @@ namespace FileConvert
                     break;
                 }
                 // 判断读到数据的第一位是不是 “：“ ， 如果不是，就继续读直到读到第一位为：“：” 为止
-                if (aaa.Substring(0, 1) == ":")
+                if (aaa.StartsWith(":"))
                 {
                     // 3.读出该行的所有记录，分析数据长度和数据类型 ，其中00表示数据记录，01表示文件结束记录，02表示段基地址记录，04，表示扩展线性地址记录，其他的都无关。 
                     // CC 地址 TT 数据 KK
@@ -61,6 +61,8 @@ namespace FileConvert
                             destAddr = Convert.ToUInt32(destStringAddr, 16);
                             destAddr |= LASTsegmentbaseaddress; // 加上扩展线性地址记录给出的基地址
                         }
+                        uint recordAddr = Convert.ToUInt32(aaa.Substring(3, 4), 16) | LASTsegmentbaseaddress;
+                        HexString = HexString.PadRight((int)(recordAddr - destAddr) * 2, 'F'); // 地址不连续时用 FF 填充空隙
                      
                         HexString = HexString + aaa.Substring(9, aaa.Length - 11);  // 切割其他的内容，只保留数据部分，一行一行地连接起来
 
@@ -76,6 +78,11 @@ namespace FileConvert
                         // 基地址左移16位
                         LASTsegmentbaseaddress <<= 16;                    
 
+                    }
+                    else if (aaa.Substring(7, 2) == "02")
+                    {
+                        // 段基地址左移4位
+                        LASTsegmentbaseaddress = Convert.ToUInt32(aaa.Substring(9, 4), 16) << 4;
                     }
                 }
             }
@@ -124,7 +131,7 @@ namespace FileConvert
                     break;
                 }
                 // 判断读到数据的第一位是不是 “S“ ， 如果不是，就继续读直到读到第一位为：“S” 为止
-                if (aaa.Substring(0, 1) == "S")
+                if (aaa.StartsWith("S"))
                 {
                     byte OffsetAddressByte = 0;
 
@@ -153,6 +160,7 @@ namespace FileConvert
                             string destStringAddr = aaa.Substring(4, OffsetAddressByte*2);
                             destAddr = Convert.ToUInt32(destStringAddr, 16);
                         }
+                        HexString = HexString.PadRight((int)(Convert.ToUInt32(aaa.Substring(4, OffsetAddressByte * 2), 16) - destAddr) * 2, 'F'); // 地址不连续时用 FF 填充空隙
                         HexString = HexString + aaa.Substring(4 + OffsetAddressByte * 2,aaa.Length- OffsetAddressByte * 2 - 6 );  // 切割其他的内容，只保留数据部分，一行一行地连接起来
                     }
                             
