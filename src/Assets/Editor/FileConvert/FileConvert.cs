@@ -25,7 +25,7 @@ namespace FileConvert
             {
                 return ExecResult.ExecErrorParameter;
             }
-            string aaa = "";
+            string line = "";
             string HexString = "";
             uint LASTsegmentbaseaddress = 0;
             // 起始地址
@@ -37,51 +37,51 @@ namespace FileConvert
             while (true)
             {
                 // 解析前一行 并且是非空的
-                aaa = readFile.ReadLine();
+                line = readFile.ReadLine();
 
-                if (null == aaa)
+                if (null == line)
                 {
                     break;
                 }
                 // 判断读到数据的第一位是不是 “：“ ， 如果不是，就继续读直到读到第一位为：“：” 为止
-                if (aaa.StartsWith(":"))
+                if (line.StartsWith(":"))
                 {
                     // 3.读出该行的所有记录，分析数据长度和数据类型 ，其中00表示数据记录，01表示文件结束记录，02表示段基地址记录，04，表示扩展线性地址记录，其他的都无关。 
                     // CC 地址 TT 数据 KK
-                    if (aaa.Substring(7, 2) == "01")//判断如果是01类型，则表示文件结束记录 结束读取HEX文件
+                    if (line.Substring(7, 2) == "01")//判断如果是01类型，则表示文件结束记录 结束读取HEX文件
                     {
                         break;
                     }
-                    else if (aaa.Substring(7, 2) == "00")//判断如果是00 ，则表示数据记录
+                    else if (line.Substring(7, 2) == "00")//判断如果是00 ，则表示数据记录
                     {
                         if (0xFFFFFFFF == destAddr)
                         {
-                            string destStringAddr = aaa.Substring(3, 4);
+                            string destStringAddr = line.Substring(3, 4);
                             destAddr = Convert.ToUInt32(destStringAddr, 16);
                             destAddr |= LASTsegmentbaseaddress; // 加上扩展线性地址记录给出的基地址
                         }
-                        uint recordAddr = Convert.ToUInt32(aaa.Substring(3, 4), 16) | LASTsegmentbaseaddress;
+                        uint recordAddr = Convert.ToUInt32(line.Substring(3, 4), 16) | LASTsegmentbaseaddress;
                         HexString = HexString.PadRight((int)(recordAddr - destAddr) * 2, 'F'); // 地址不连续时用 FF 填充空隙
                      
-                        HexString = HexString + aaa.Substring(9, aaa.Length - 11);  // 切割其他的内容，只保留数据部分，一行一行地连接起来
+                        HexString = HexString + line.Substring(9, line.Length - 11);  // 切割其他的内容，只保留数据部分，一行一行地连接起来
 
                     }
-                    else if (aaa.Substring(7, 2) == "04")
+                    else if (line.Substring(7, 2) == "04")
                     {
                         // 获得线性偏移量之前先获得偏移的地址
                         UInt16 pshiftB;//第四位定义的字节数
 
-                        pshiftB = Convert.ToUInt16((aaa.Substring(1, 2)), 16);
+                        pshiftB = Convert.ToUInt16((line.Substring(1, 2)), 16);
                         // 截取字符串中第四位定义的字节数。
-                        LASTsegmentbaseaddress = Convert.ToUInt32((aaa.Substring(9, pshiftB * 2)), 16);
+                        LASTsegmentbaseaddress = Convert.ToUInt32((line.Substring(9, pshiftB * 2)), 16);
                         // 基地址左移16位
                         LASTsegmentbaseaddress <<= 16;                    
 
                     }
-                    else if (aaa.Substring(7, 2) == "02")
+                    else if (line.Substring(7, 2) == "02")
                     {
                         // 段基地址左移4位
-                        LASTsegmentbaseaddress = Convert.ToUInt32(aaa.Substring(9, 4), 16) << 4;
+                        LASTsegmentbaseaddress = Convert.ToUInt32(line.Substring(9, 4), 16) << 4;
                     }
                 }
             }
@@ -105,7 +105,7 @@ namespace FileConvert
         /// <param name="destAddr">输出起始地址</param>
         public ExecResult  SREC_ConvertBin( string srecPath,  ref uint destAddr,  ref byte[] binBuffer)
         {
-            string aaa = "";
+            string line = "";
             string HexString = "";
 
             // 参数检查
@@ -123,31 +123,31 @@ namespace FileConvert
             while (true)
             {
                 // 解析前一行 并且是非空的
-                aaa = readFile.ReadLine();
+                line = readFile.ReadLine();
 
-                if (null == aaa)
+                if (null == line)
                 {
                     break;
                 }
                 // 判断读到数据的第一位是不是 “S“ ， 如果不是，就继续读直到读到第一位为：“S” 为止
-                if (aaa.StartsWith("S"))
+                if (line.StartsWith("S"))
                 {
                     byte OffsetAddressByte = 0;
 
                     // S0 是块头记录，这里的数据无关 跳过 
                     // S1 16位地址数据记录-地址，则为2
-                    if (aaa.Substring(1, 1) == "1")
+                    if (line.Substring(1, 1) == "1")
                     {
                         OffsetAddressByte = 2;
 
                     }
                     // S2 24位地址数据记录-地址，则为3
-                    else if (aaa.Substring(1, 1) == "2")
+                    else if (line.Substring(1, 1) == "2")
                     {
                         OffsetAddressByte = 3;
                     }
                     // S3 32位地址数据记录-地址，则为4
-                    else if (aaa.Substring(1, 1) == "3")
+                    else if (line.Substring(1, 1) == "3")
                     {
                         OffsetAddressByte = 4;
                     }
@@ -156,11 +156,11 @@ namespace FileConvert
                     {
                         if (0xFFFFFFFF == destAddr)
                         {
-                            string destStringAddr = aaa.Substring(4, OffsetAddressByte*2);
+                            string destStringAddr = line.Substring(4, OffsetAddressByte*2);
                             destAddr = Convert.ToUInt32(destStringAddr, 16);
                         }
-                        HexString = HexString.PadRight((int)(Convert.ToUInt32(aaa.Substring(4, OffsetAddressByte * 2), 16) - destAddr) * 2, 'F'); // 地址不连续时用 FF 填充空隙
-                        HexString = HexString + aaa.Substring(4 + OffsetAddressByte * 2,aaa.Length- OffsetAddressByte * 2 - 6 );  // 切割其他的内容，只保留数据部分，一行一行地连接起来
+                        HexString = HexString.PadRight((int)(Convert.ToUInt32(line.Substring(4, OffsetAddressByte * 2), 16) - destAddr) * 2, 'F'); // 地址不连续时用 FF 填充空隙
+                        HexString = HexString + line.Substring(4 + OffsetAddressByte * 2,line.Length- OffsetAddressByte * 2 - 6 );  // 切割其他的内容，只保留数据部分，一行一行地连接起来
                     }
                             
                     // S9、S8、S7 是结束记录，其中的数据无关，这里跳过
