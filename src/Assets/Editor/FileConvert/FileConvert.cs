@@ -69,11 +69,11 @@ namespace FileConvert
                     else if (line.Substring(7, 2) == "04")
                     {
                         // 获得线性偏移量之前先获得偏移的地址
-                        UInt16 pshiftB;//第四位定义的字节数
+                        UInt16 byteCount;//第四位定义的字节数
 
-                        pshiftB = Convert.ToUInt16((line.Substring(1, 2)), 16);
+                        byteCount = Convert.ToUInt16((line.Substring(1, 2)), 16);
                         // 截取字符串中第四位定义的字节数。
-                        LASTsegmentbaseaddress = Convert.ToUInt32((line.Substring(9, pshiftB * 2)), 16);
+                        LASTsegmentbaseaddress = Convert.ToUInt32((line.Substring(9, byteCount * 2)), 16);
                         // 基地址左移16位
                         LASTsegmentbaseaddress <<= 16;                    
 
